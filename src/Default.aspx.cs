@@ -17,10 +17,11 @@ namespace PYRefresh
             {
                 try
                 {
-                    // The Windows identity is read only on the first request and kept in
+                    // The signed-in account is read only on the first request and kept in
                     // ViewState. Later postbacks, including row updates, take the user name from
-                    // ViewState.
-                    string UserName = Request.LogonUserIdentity.Name;
+                    // ViewState. LOGON_USER holds the Windows account on IIS and the signed-in name
+                    // behind any other host, where LogonUserIdentity is not implemented.
+                    string UserName = Request.ServerVariables["LOGON_USER"];
                     if (!string.IsNullOrEmpty(UserName))
                     {
                         lblUser.Text = "Logged in as: " + UserName;
@@ -151,8 +152,12 @@ namespace PYRefresh
             string connStr = GetConnection();
 
             // The job runs asynchronously in SQL Server Agent on the selected plant's server. This
-            // call only starts it and does not wait for it to finish.
-            DataUtils.GetExecNonQry(connStr, "exec msdb.dbo.sp_start_job @job_name = 'RefreshTest'", CommandType.Text);
+            // call only starts it and does not wait for it to finish. Without a connection string
+            // GetConnection has already shown the error, so nothing is sent.
+            if (!string.IsNullOrEmpty(connStr))
+            {
+                DataUtils.GetExecNonQry(connStr, "exec msdb.dbo.sp_start_job @job_name = 'RefreshTest'", CommandType.Text);
+            }
         }
     }
 }
