@@ -1,10 +1,8 @@
-"""Stand-in for one plant's SQL Server and its SQL Server Agent.
+"""Stand-in for one plant's SQL Server and its Agent: python3 stubs/sqlserver.py PORT FILE...
 
-python3 stubs/sqlserver.py PORT FILE...  listens on 127.0.0.1:PORT and keeps one SQLite database in
-memory, into which the FILEs are run at start (batches split by GO lines). A CREATE PROCEDURE batch is
-kept by name with its parameters; any other batch runs in SQLite. It speaks only the part of TDS 7.4
-that System.Data.SqlClient uses through DataUtils: PRELOGIN, LOGIN7 (any login), RPC (kept procedures,
-sp_executesql) and SQL batches. msdb.dbo.sp_start_job only prints that the job started.
+Listens on 127.0.0.1:PORT with one in-memory SQLite database, into which the FILEs' batches (split by
+GO lines) are run; a CREATE PROCEDURE batch is kept by name with its parameters. Speaks the part of
+TDS 7.4 that SqlClient uses through DataUtils. msdb.dbo.sp_start_job only prints that the job started.
 """
 import re, socketserver, sqlite3, struct, sys, threading
 
@@ -109,14 +107,7 @@ def read_value(data, pos):
         return (bool(value) if type_ == 0x68 and size else value), pos + 3 + size
     if type_ != 0xE7:
         raise ValueError("Parameter type 0x%02X is not supported." % type_)
-    maxlen, pos = struct.unpack_from("<H", data, pos + 1)[0], pos + 8
-    if maxlen == 0xFFFF:  # nvarchar(max) comes in chunks
-        total, pos, text = struct.unpack_from("<Q", data, pos)[0], pos + 8, b""
-        size = 0 if total == 0xFFFFFFFFFFFFFFFF else 1
-        while size:
-            size, pos = struct.unpack_from("<I", data, pos)[0], pos + 4
-            text, pos = text + data[pos:pos + size], pos + size
-        return (None if total == 0xFFFFFFFFFFFFFFFF else text.decode("utf-16-le")), pos
+    pos += 8  # past the maximum length and the collation
     size, pos = struct.unpack_from("<H", data, pos)[0], pos + 2
     if size == 0xFFFF:
         return None, pos

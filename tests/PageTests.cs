@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -15,8 +14,7 @@ using Xunit;
 namespace PYRefresh.Tests
 {
     /// <summary>
-    /// A browser-like client of the page that ./start.sh serves: signs in, keeps the page's hidden
-    /// fields, selected plant and ticked boxes, and posts back as the page's script does.
+    /// A browser-like client of the running page: signs in and posts the form back as its script does.
     /// </summary>
     public class Browser
     {
@@ -27,30 +25,18 @@ namespace PYRefresh.Tests
 
         public Browser(string sUser)
         {
-            oClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.ASCII.GetBytes(sUser + ":" + sUser)));
-            Page = Send(null);
-        }
-
-        public string Send(HttpContent oContent)
-        {
-            HttpResponseMessage oResponse = oContent == null ? oClient.GetAsync(Url).Result : oClient.PostAsync(Url, oContent).Result;
-            oResponse.EnsureSuccessStatusCode();
-            return oResponse.Content.ReadAsStringAsync().Result;
+            oClient.DefaultRequestHeaders.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(sUser + ":" + sUser)));
+            Page = oClient.GetStringAsync(Url).Result;
         }
 
         /// <summary>
-        /// Posts the form back with the event target and argument; sFields are extra name, value pairs.
+        /// Posts the hidden fields, the chosen plant and the ticked editable boxes, then sFields' name, value pairs.
         /// </summary>
         public void PostBack(string sTarget, string sArgument, params string[] sFields)
         {
-            var oFields = new Dictionary<string, string>();
-            foreach (Match oHidden in Regex.Matches(Page, "<input type=\"hidden\" name=\"(\\w+)\" id=\"\\w+\" value=\"([^\"]*)\""))
-            {
-                oFields[oHidden.Groups[1].Value] = HttpUtility.HtmlDecode(oHidden.Groups[2].Value);
-            }
-            Match oPlant = Regex.Match(Page, "<option selected=\"selected\" value=\"([^\"]*)\"");
-            oFields[Main + "ddlPlants"] = oPlant.Success ? oPlant.Groups[1].Value : "";
-            // Only boxes that can be edited are posted, as a browser posts no disabled box.
+            var oFields = Regex.Matches(Page, "name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"").Cast<Match>()
+                .ToDictionary(oHidden => oHidden.Groups[1].Value, oHidden => HttpUtility.HtmlDecode(oHidden.Groups[2].Value));
+            oFields[Main + "ddlPlants"] = Regex.Match(Page, "<option selected=\"selected\" value=\"([^\"]*)\"").Groups[1].Value;
             foreach (Match oBox in Regex.Matches(Page, "name=\"([^\"]*)\" checked=\"checked\" />"))
             {
                 oFields[oBox.Groups[1].Value] = "on";
@@ -61,12 +47,12 @@ namespace PYRefresh.Tests
             {
                 oFields[sFields[i]] = sFields[i + 1];
             }
-            Page = Send(new FormUrlEncodedContent(oFields));
+            HttpResponseMessage oResponse = oClient.PostAsync(Url, new FormUrlEncodedContent(oFields)).Result;
+            Page = oResponse.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
         }
 
         /// <summary>
-        /// The grid's rows as their cells' text joined by |; a read-only box shows as [x] or [-] and an
-        /// editable one as (x) or (-).
+        /// The grid's rows, cells joined by |; a read-only box shows as [x] or [-], an editable one as (x) or (-).
         /// </summary>
         public string[] Rows()
         {
@@ -84,8 +70,6 @@ namespace PYRefresh.Tests
     /// </summary>
     public class PageTests
     {
-        private const string StartedLine = "Job 'RefreshTest' started successfully.";
-
         private static Browser ChoosePlant(string sPlant)
         {
             Browser oBrowser = new Browser("bob");
@@ -93,10 +77,10 @@ namespace PYRefresh.Tests
             return oBrowser;
         }
 
-        private static int JobsStarted(string sPlant)
+        private static int JobsStarted(string sLog)
         {
-            string sLog = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".run", sPlant.ToLower() + ".log"));
-            return Regex.Matches(sLog, Regex.Escape(StartedLine)).Count;
+            string sText = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.run", sLog));
+            return Regex.Matches(sText, "Job 'RefreshTest' started successfully.").Count;
         }
 
         [Fact]
@@ -104,7 +88,7 @@ namespace PYRefresh.Tests
         {
             string sPage = new Browser("alice").Page;
             Assert.Contains("Logged in as: alice", sPage);
-            Assert.Matches("<select[^>]*ddlPlants\">\\s*<option value=\"\"></option>\\s*<option value=\"Plant1\">Plant1</option>\\s*<option value=\"Plant2\">", sPage);
+            Assert.Matches("ddlPlants\">\\s*<option value=\"\"></option>\\s*<option value=\"Plant1\">Plant1</option>\\s*<option value=\"Plant2\">", sPage);
             Assert.Contains("value=\"Refresh\"", sPage);
             Assert.Contains("value=\"Start Job\"", sPage);
             Assert.DoesNotContain("<table", sPage);
@@ -157,8 +141,8 @@ namespace PYRefresh.Tests
         [Fact]
         public void StartJobStartsThePlantsJobAndWithNoPlantShowsTheError()
         {
-            int iPlant1 = JobsStarted("Plant1");
-            int iPlant2 = JobsStarted("Plant2");
+            int iPlant1 = JobsStarted("plant1.log");
+            int iPlant2 = JobsStarted("plant2.log");
             Browser oBrowser = new Browser("bob");
             oBrowser.PostBack("", "", Browser.Main + "btnStartJob", "Start Job");
             Assert.Contains("Plant Connection not found.", oBrowser.Page);
@@ -166,8 +150,8 @@ namespace PYRefresh.Tests
             oBrowser = ChoosePlant("Plant2");
             oBrowser.PostBack("", "", Browser.Main + "btnStartJob", "Start Job");
             Assert.DoesNotContain("Plant Connection not found.", oBrowser.Page);
-            Assert.Equal(iPlant1, JobsStarted("Plant1"));
-            Assert.Equal(iPlant2 + 1, JobsStarted("Plant2"));
+            Assert.Equal(iPlant1, JobsStarted("plant1.log"));
+            Assert.Equal(iPlant2 + 1, JobsStarted("plant2.log"));
         }
     }
 }
