@@ -6,6 +6,7 @@ cd "$(dirname "$0")"
 dotnet build src -nologo -v q
 rm -rf .run && mkdir -p .run
 trap 'kill $(jobs -p) 2>/dev/null; wait' EXIT
+trap exit INT TERM
 python3 stubs/sqlserver.py 14331 database/PYRefresh.sql stubs/plant1.sql > .run/plant1.log 2>&1 &
 python3 stubs/sqlserver.py 14332 database/PYRefresh.sql stubs/plant2.sql > .run/plant2.log 2>&1 &
 fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 > .run/fastcgi.log 2>&1 &
