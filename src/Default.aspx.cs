@@ -78,8 +78,8 @@ namespace PYRefresh
                 //retrieve the connection string
                 string connStr =  GetConnection();
 
-                //get Database data
-                DataSet ds =  DataUtils.GetDataSet(connStr, "usp_PYRefreshSelect", CommandType.StoredProcedure);
+                //get Database data; without a connection string GetConnection has already shown the error
+                DataSet ds = string.IsNullOrEmpty(connStr) ? null : DataUtils.GetDataSet(connStr, "usp_PYRefreshSelect", CommandType.StoredProcedure);
 
                 if (ds != null && ds.Tables.Count > 0)
                 {
@@ -137,7 +137,11 @@ namespace PYRefresh
                 };
             
 
-            DataUtils.GetExecNonQry(connStr, "usp_PYRefreshUpdate", System.Data.CommandType.StoredProcedure, ref commandParameters);
+            // Without a connection string GetConnection has already shown the error, so nothing is saved.
+            if (!string.IsNullOrEmpty(connStr))
+            {
+                DataUtils.GetExecNonQry(connStr, "usp_PYRefreshUpdate", System.Data.CommandType.StoredProcedure, ref commandParameters);
+            }
 
 
             // Exit edit mode and rebind the grid.
