@@ -171,7 +171,6 @@ namespace PYRefresh
         /// </summary>
         public static object GetExecScalar(string connStr, string sCommand, CommandType CmdType, ref SqlParameter[] oParameters)
         {
-            object oReturn = null;
             SqlConnection oConnection = new SqlConnection(connStr);
             SqlCommand oCommand = null;
             try
@@ -193,9 +192,7 @@ namespace PYRefresh
                 }
 
                 // A database NULL in that cell comes back as DBNull.Value, not null.
-                oReturn = oCommand.ExecuteScalar();
-
-                return oReturn;
+                return oCommand.ExecuteScalar();
             }
             catch (Exception ex)
             {
